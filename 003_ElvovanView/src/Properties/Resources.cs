@@ -1,0 +1,17 @@
+// Placeholder tray icons: one blank 16x16 icon, embedded from Tray.ico beside this file, serves both names.
+using System.Drawing;
+
+namespace Elvovan.Properties
+{
+    internal static class Resources
+    {
+        internal static Icon SelretoTrey => LoadTrayIcon();
+
+        internal static Icon SelretoTreyXP => LoadTrayIcon();
+
+        private static Icon LoadTrayIcon()
+        {
+            return new Icon(typeof(Resources).Assembly.GetManifestResourceStream("Elvovan.Properties.Tray.ico"));
+        }
+    }
+}
