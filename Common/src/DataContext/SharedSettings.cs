@@ -9,25 +9,10 @@ namespace Common.DataContext
 
         public static SharedSettings Instance => Lazy.Value;
 
-        public static string DataFolder
-        {
-            get
-            {
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Elvovan");
-                Directory.CreateDirectory(folder);
-                return folder;
-            }
-        }
+        public static string DataFolder => Directory.CreateDirectory(Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Elvovan")).FullName;
 
-        public static string CacheFolder
-        {
-            get
-            {
-                string folder = Path.Combine(DataFolder, "Cache");
-                Directory.CreateDirectory(folder);
-                return folder;
-            }
-        }
+        public static string CacheFolder => Directory.CreateDirectory(Path.Combine(DataFolder, "Cache")).FullName;
 
         public TrackCache TrackCache { get; set; } = new TrackCache();
     }
