@@ -117,8 +117,9 @@ namespace Un4seen.Bass
                 proc?.Invoke(IntPtr.Zero, 0, user);
                 return CreateChannel();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                (e as WebException)?.Response?.Dispose();
                 return 0;
             }
             finally

@@ -49,7 +49,7 @@ namespace DAL
             }
             catch (WebException e)
             {
-                HttpWebResponse errorResponse = e.Response as HttpWebResponse;
+                using HttpWebResponse errorResponse = e.Response as HttpWebResponse;
                 // Timeouts and connection failures carry no response, so they stay Error and are
                 // not retried.
                 if (errorResponse != null)

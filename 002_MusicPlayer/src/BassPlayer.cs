@@ -17,7 +17,8 @@ namespace MusicPlayer {
         private BassPlayer() {
             try {
                 BassNet.Registration("registered.user@mail.example", "BASS_REGISTRATION_KEY");
-                Bass.BASS_Init(-1, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero);
+                if (!Bass.BASS_Init(-1, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero))
+                    throw new Exception("BASS_Init failed.");
                 Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_TIMEOUT, 10000);
                 Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_READTIMEOUT, 5000);
             } catch (Exception e) {

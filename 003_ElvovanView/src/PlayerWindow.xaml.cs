@@ -82,6 +82,9 @@ namespace Elvovan.View
         void Window_Closing(object sender, CancelEventArgs e)
         {
             PlayerSettings.Instance.PlayerWindowRectangle = GetWindowRectangle();
+            // Any close also removes the tray icon, so the hide that follows does not show it again.
+            notifyIcon?.Dispose();
+            notifyIcon = null;
         }
 
         private void RestoreWindowRectangle()
@@ -140,8 +143,8 @@ namespace Elvovan.View
         {
             // Once the tray icon is removed, notifyIcon is null; ShowTrayIcon and
             // Window_StateChanged check for that.
-            notifyIcon.Visible = false;
-            notifyIcon.Dispose();
+            ShowTrayIcon(false);
+            notifyIcon?.Dispose();
             notifyIcon = null;
 
             Close();
@@ -247,7 +250,7 @@ namespace Elvovan.View
 
         private static string BuildRequestUri(string query)
         {
-            return string.Format("http://mp3xml.com/search-xml.php?q={0}&key=YOUR_API_KEY&subid=soft", query);
+            return string.Format("http://mp3xml.com/search-xml.php?q={0}&key=YOUR_API_KEY&subid=soft", Uri.EscapeDataString(query));
         }
 
         private void TbSearch_EnterPressed()

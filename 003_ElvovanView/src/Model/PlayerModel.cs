@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -21,7 +20,7 @@ namespace Elvovan.Model
 
         public RequestStatusCode Search(string text, out List<TrackModel> tracks)
         {
-            return _dataSource.TryGetData(Uri.EscapeDataString(text), out tracks);
+            return _dataSource.TryGetData(text, out tracks);
         }
 
         public void AddLocalTrack(TrackModel track)
