@@ -65,7 +65,7 @@ namespace Tests
         {
             string error = null;
             Action<string> onError = message => error = message;
-            BassPlayer.Instance.PlayerErrorOccured += onError;
+            BassPlayer.Instance.PlayerErrorOccurred += onError;
             try
             {
                 Assert.False(BassPlayer.Instance.LoadSongFromDisk(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())));
@@ -73,7 +73,7 @@ namespace Tests
             }
             finally
             {
-                BassPlayer.Instance.PlayerErrorOccured -= onError;
+                BassPlayer.Instance.PlayerErrorOccurred -= onError;
             }
 
             Assert.Equal("Трек недоступен.", error);

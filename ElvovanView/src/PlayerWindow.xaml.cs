@@ -17,7 +17,7 @@ namespace Elvovan.View
     public partial class PlayerWindow
     {
         private System.Windows.Forms.NotifyIcon notifyIcon;
-        private bool showBaloon = true;
+        private bool showBalloon = true;
         private WindowState storedWindowState;
 
         private readonly ViewModel.PlayerViewModel viewModel;
@@ -46,7 +46,7 @@ namespace Elvovan.View
             // InitializeComponent.
             viewModel = (ViewModel.PlayerViewModel) DataContext;
             // The view model gets the check as a delegate. Calling it can close this window.
-            viewModel.IsVesionOutdated = IsVersionOutdated;
+            viewModel.IsVersionOutdated = IsVersionOutdated;
             viewModel.SetModel(new Model.PlayerModel(xmlDataSource));
 
             PlayerAdapter.Instance.InitPlayer(viewModel);
@@ -163,11 +163,11 @@ namespace Elvovan.View
         private void Window_StateChanged(object sender, EventArgs args)
         {
             // Minimizing hides the window to the tray. The 2000 ms balloon appears only until the
-            // first restore from the tray clears showBaloon.
+            // first restore from the tray clears showBalloon.
             if(WindowState == WindowState.Minimized)
             {
                 Hide();
-                if(showBaloon && notifyIcon != null)
+                if(showBalloon && notifyIcon != null)
                     notifyIcon.ShowBalloonTip(2000);
             }
             else
@@ -189,7 +189,7 @@ namespace Elvovan.View
             if(IsVersionOutdated())
                 return;
 
-            showBaloon = false;
+            showBalloon = false;
             ShowActivated = true;
             Show();
             WindowState = storedWindowState;
@@ -228,8 +228,8 @@ namespace Elvovan.View
                     Text = @"Selreto плеер",
                     Icon =
                         IsXp()
-                            ? Properties.Resources.SelretoTreyXP
-                            : Properties.Resources.SelretoTrey
+                            ? Properties.Resources.SelretoTrayXP
+                            : Properties.Resources.SelretoTray
                 };
                 notifyIcon.Click += NotifyIcon_Click;
                 // storedWindowState still holds its default, Normal, at this point.

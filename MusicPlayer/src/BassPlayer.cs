@@ -7,12 +7,12 @@ namespace MusicPlayer {
         private static readonly Common.Lazy<BassPlayer> Lazy = new Common.Lazy<BassPlayer>(() => new BassPlayer());
 
         private int _stream;
-        private float _currentVoumeLevel;
+        private float _currentVolumeLevel;
         private OnFlyDownloader _currentDownloader;
 
         public static BassPlayer Instance => Lazy.Value;
 
-        public event Action<string> PlayerErrorOccured;
+        public event Action<string> PlayerErrorOccurred;
 
         private BassPlayer() {
             try {
@@ -62,9 +62,9 @@ namespace MusicPlayer {
         public bool SetVolumeLevel(float volumeLevel) {
             // The level is stored even with no stream loaded, so the next loaded track picks it
             // up.
-            _currentVoumeLevel = volumeLevel;
+            _currentVolumeLevel = volumeLevel;
             return _stream != 0 
-                   && ExecuteAction(() => Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, _currentVoumeLevel));
+                   && ExecuteAction(() => Bass.BASS_ChannelSetAttribute(_stream, BASSAttribute.BASS_ATTRIB_VOL, _currentVolumeLevel));
         }
 
         public bool Seek(double seconds) {
@@ -85,7 +85,7 @@ namespace MusicPlayer {
 
         private bool IsPlayerReady() {
             if (_stream == 0) {
-                OnPlayerErrorOccured("Трек недоступен.");
+                OnPlayerErrorOccurred("Трек недоступен.");
                 return false;
             }
             return true;
@@ -99,7 +99,7 @@ namespace MusicPlayer {
                 // report the track as unavailable instead of using a broken channel.
                 _stream = 0;
                 ErrorTracer.Instance.LogError(e);
-                OnPlayerErrorOccured("Ошибка при воспроизведении.");
+                OnPlayerErrorOccurred("Ошибка при воспроизведении.");
             }
             return false;
         }
@@ -126,7 +126,7 @@ namespace MusicPlayer {
             if (IsPlayerReady()) {
                 // Reapplies the last requested volume, since each new stream starts at the default
                 // level.
-                SetVolumeLevel(_currentVoumeLevel);
+                SetVolumeLevel(_currentVolumeLevel);
             }
         }
 
@@ -134,13 +134,13 @@ namespace MusicPlayer {
             _stream = Bass.BASS_StreamCreateFile(location, 0, 0, BASSFlag.BASS_SAMPLE_FLOAT);
         }
 
-        private void OnPlayerErrorOccured(string errorMessage) {
+        private void OnPlayerErrorOccurred(string errorMessage) {
             // Every reported error also abandons the current download so a partial file is not
             // kept.
             if (_currentDownloader != null) {
                 _currentDownloader.SetFailed();
             }
-            PlayerErrorOccured?.Invoke(errorMessage);
+            PlayerErrorOccurred?.Invoke(errorMessage);
         }
 
         private void CreateRemoteFileStream(string location, string id) {
@@ -150,7 +150,7 @@ namespace MusicPlayer {
                 && !_currentDownloader.IsSaved) {
                 _currentDownloader.SetFailed();
             }
-            _currentDownloader = new OnFlyDownloader(id, PlayerErrorOccured);
+            _currentDownloader = new OnFlyDownloader(id, PlayerErrorOccurred);
             // Up to five attempts while no handle exists; once the downloader reports failure,
             // later attempts stream without the download callback, so playback can still start
             // without saving.

@@ -10,17 +10,17 @@ namespace MusicPlayer
 	public class OnFlyDownloader : IDisposable
 	{
 		private readonly string _trackId;
-		private readonly Action<string> _playerErrorOccured;
+		private readonly Action<string> _playerErrorOccurred;
 		private readonly string _fileName;
 		private FileStream _fileStream;
 		public bool IsSaved;
 		public bool IsFailed;
 		public DOWNLOADPROC DownloadProc;
 
-		public OnFlyDownloader(string trackId, Action<string> playerErrorOccured)
+		public OnFlyDownloader(string trackId, Action<string> playerErrorOccurred)
 		{
 			_trackId = trackId;
-			_playerErrorOccured = playerErrorOccured;
+			_playerErrorOccurred = playerErrorOccurred;
 
 			_fileName = Path.Combine(SharedSettings.CacheFolder,Guid.NewGuid().ToString());
 
@@ -93,8 +93,8 @@ namespace MusicPlayer
 
 		private void ReportError(string errorMessage)
 		{
-			if(_playerErrorOccured!=null)
-				_playerErrorOccured(errorMessage);
+			if(_playerErrorOccurred!=null)
+				_playerErrorOccurred(errorMessage);
 		}
 
 		public void Dispose()

@@ -14,7 +14,7 @@ namespace Elvovan.Common
 
         public void InitPlayer(PlayerViewModel viewModel)
         {
-            BassPlayer.Instance.PlayerErrorOccured += message => viewModel.Message = message;
+            BassPlayer.Instance.PlayerErrorOccurred += message => viewModel.Message = message;
         }
 
         /// <summary>

@@ -5,9 +5,9 @@ namespace Elvovan.Properties
 {
     internal static class Resources
     {
-        internal static Icon SelretoTrey => LoadTrayIcon();
+        internal static Icon SelretoTray => LoadTrayIcon();
 
-        internal static Icon SelretoTreyXP => LoadTrayIcon();
+        internal static Icon SelretoTrayXP => LoadTrayIcon();
 
         private static Icon LoadTrayIcon()
         {

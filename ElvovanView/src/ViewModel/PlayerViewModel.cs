@@ -37,7 +37,7 @@ namespace Elvovan.ViewModel
         /// <summary>
         /// Asked before a search or a play; true stops it.
         /// </summary>
-        public Func<bool> IsVesionOutdated { get; set; }
+        public Func<bool> IsVersionOutdated { get; set; }
 
         public ICommand BeginSearchCommand { get; private set; }
 
@@ -135,7 +135,7 @@ namespace Elvovan.ViewModel
 
         private bool IsOutdated()
         {
-            return IsVesionOutdated != null && IsVesionOutdated();
+            return IsVersionOutdated != null && IsVersionOutdated();
         }
 
         private void OnPropertyChanged(string propertyName)
