@@ -106,7 +106,7 @@ namespace DAL
             XmlElement docEl = doc.DocumentElement;
 
             if (docEl == null) yield break;
-            XmlNode node = docEl.ChildNodes.Cast<XmlNode>().FirstOrDefault(node2 => String.Equals(node2.Name, "items", StringComparison.OrdinalIgnoreCase));
+            XmlNode node = docEl.ChildNodes.Cast<XmlNode>().FirstOrDefault(child => String.Equals(child.Name, "items", StringComparison.OrdinalIgnoreCase));
             if (node == null) yield break;
             foreach (var itemNode in node.ChildNodes.Cast<XmlNode>())
             {

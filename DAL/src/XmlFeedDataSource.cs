@@ -28,18 +28,18 @@ namespace DAL
             {
                 using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
                 {
-                    Stream ResponseStream = resp.GetResponseStream();
-                    if (ResponseStream != null)
+                    Stream responseStream = resp.GetResponseStream();
+                    if (responseStream != null)
                     {
                         // A null XmlResolver stops external entities and DTDs from being fetched
                         // while loading.
                         data = new XmlDocument { PreserveWhitespace = false, XmlResolver = null };
-                        using (var stream = new StreamReader(ResponseStream))
+                        using (var reader = new StreamReader(responseStream))
                         {
                             // SgmlReader repairs malformed markup into well-formed XML, and
                             // keeping case unchanged preserves element names for the field
                             // mapping.
-                            SgmlReader sgmlReader = new SgmlReader { DocType = "XML", WhitespaceHandling = WhitespaceHandling.None, CaseFolding = CaseFolding.None, InputStream = stream };
+                            SgmlReader sgmlReader = new SgmlReader { DocType = "XML", WhitespaceHandling = WhitespaceHandling.None, CaseFolding = CaseFolding.None, InputStream = reader };
                             data.Load(sgmlReader);
                             return RequestStatusCode.OK;
                         }

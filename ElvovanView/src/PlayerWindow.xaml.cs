@@ -29,14 +29,14 @@ namespace Elvovan.View
         public PlayerWindow()
         {
             const int MaxRequestAttempts = 2;
-            var TimeLimitBetweenAttempts = TimeSpan.FromSeconds(3);
+            var timeLimitBetweenAttempts = TimeSpan.FromSeconds(3);
             // The TimeSpan arguments are days, hours, minutes and seconds, so this is a 15-second
             // span. The source also gets at most 2 attempts, 3 seconds apart.
             var xmlDataSource = new FeedDataSource<Model.TrackModel>(
                 searchText => BuildRequestUri(searchText),
                 new XmlFeedDataSource(new TimeSpan(0, 0, 0, 15)),
                 MaxRequestAttempts, 
-                TimeLimitBetweenAttempts
+                timeLimitBetweenAttempts
                 );
 
             InitializeComponent();
@@ -130,8 +130,8 @@ namespace Elvovan.View
 
         private void ShowHelp(object sender, ExecutedRoutedEventArgs executedRoutedEventArgs)
         {
-            var settings = new Help { Owner = this };
-            settings.Show();   
+            var help = new Help { Owner = this };
+            help.Show();   
         }
 
         private void PartTitlebar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -265,7 +265,7 @@ namespace Elvovan.View
             viewModel.LoadAndPlayCommand.Execute(GetParentListBoxName(sender));
         }
 
-        private void ListBoxItem_KeyPressedClick(object sender, KeyEventArgs e)
+        private void ListBoxItem_KeyDown(object sender, KeyEventArgs e)
         {
             // Only Delete is acted on. Other keys are left unhandled.
             if (e.Key == Key.Delete)
