@@ -58,15 +58,12 @@ namespace DAL
                 data = _dataCache.GetItemOrCallBack(queryUrl, out insertCacheAction);
                 if (data != null)
                     return RequestStatusCode.OK;
-                int queryAttempt;
-                RequestStatusCode sourceStatus;
-                XmlDocument xmlDoc;
-
                 // A retry count of zero or less skips the loop and returns Error without any
                 // request.
-                for (queryAttempt = 0; queryAttempt < _requestRetryCount; queryAttempt++)
+                for (int queryAttempt = 0; queryAttempt < _requestRetryCount; queryAttempt++)
                 {
-                    sourceStatus = _xmlDatasource.TryGetData(queryUrl, out xmlDoc);
+                    XmlDocument xmlDoc;
+                    RequestStatusCode sourceStatus = _xmlDatasource.TryGetData(queryUrl, out xmlDoc);
 
                     if (sourceStatus == RequestStatusCode.OK)
                     {
@@ -88,7 +85,7 @@ namespace DAL
             }
             catch (Exception e)
             {
-                ErrorTracer.Instance.LogError(e, Common.LogPoint.FeedDataSource_TryGetData);
+                ErrorTracer.Instance.LogError(e, LogPoint.FeedDataSource_TryGetData);
                 result = RequestStatusCode.Error;
             }
             // Reached on every failure path, including the catch, so callers never see partial

@@ -33,12 +33,12 @@ namespace MusicPlayer {
             ExecuteAction(() => LoadSong(() => CreateRemoteFileStream(location, id)));
             // The wrapped load always returns false, so success is judged by whether a non-zero
             // stream handle was produced.
-            return !(_stream == 0);
+            return _stream != 0;
         }
 
         public bool LoadSongFromDisk(string location) {
             ExecuteAction(() => LoadSong(() => CreateLocalFileStream(location)));
-            return !(_stream == 0);
+            return _stream != 0;
         }
 
         public bool PlaySong() {
@@ -79,8 +79,7 @@ namespace MusicPlayer {
         }
 
         public bool IsStreamActive() {
-            var currentActiveState = Bass.BASS_ChannelIsActive(_stream);
-            return currentActiveState != BASSActive.BASS_ACTIVE_STOPPED;
+            return Bass.BASS_ChannelIsActive(_stream) != BASSActive.BASS_ACTIVE_STOPPED;
         }
 
         private bool IsPlayerReady() {
